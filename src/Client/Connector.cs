@@ -216,7 +216,7 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Client
         /// Reuses session data for the same key so repeated calls share tokens and cache instead of
         /// signing in again.
         /// </summary>
-        private THttpClientApi CreateClientApi<THttpClientApi>(IContext context, ISettings connection_settings, Func<ISession, THttpClientApi> client_factory)
+        private THttpClientApi CreateClientApi<THttpClientApi>(IContext context, ISettings connection_settings, Func<SkyApi.ISession, THttpClientApi> client_factory)
         {            
             var oauth_client = new OAuthClient()
             {

@@ -321,8 +321,8 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Service.Actions
                         {
                             var page = client.ListInvoicesAsync(offset,
                                                                 limit,
-                                                                vendor_name: vendor.VendorName,
-                                                                invoice_number: request.InvoiceNumber)
+                                                                vendorName: vendor.VendorName,
+                                                                invoiceNumber: request.InvoiceNumber)
                                              .GetAwaiter()
                                              .GetResult();
 
@@ -706,13 +706,13 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Service.Actions
                 }
 
                 //
-                // Attach the file if the attachment type is image.
+                // Attach the file if the attachment type is physical (a file).
                 //
                 Stream source = null;
 
-                // Only image attachments send the scanned document file; for other types the
+                // Only file attachments send the scanned document file; for other types the
                 // source stream stays null.
-                if (attachment.Type == AttachmentType.Image)
+                if (attachment.Type == AttachmentType.File)
                 {
                     var source_file = new FileInfo(document_path);
 
@@ -726,7 +726,7 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Service.Actions
                     source = source_file.OpenRead();
                 }
 
-                // using accepts a null resource, so the non-image path skips disposal without
+                // using accepts a null resource, so the non-file path skips disposal without
                 // error.
                 using (source)
                 {
