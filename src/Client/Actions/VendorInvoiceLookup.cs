@@ -144,7 +144,7 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Client.Actions
 			throw new NotSupportedException();
 		}
 
-		private static void PopulateFieldValuesWithLookupItems(List<string> display_values, List<string> hidden_values, IEnumerable<LookupItem> lookup_items)
+		internal static void PopulateFieldValuesWithLookupItems(List<string> display_values, List<string> hidden_values, IEnumerable<LookupItem> lookup_items)
 		{
 			// A natural sort puts "INV2" ahead of "INV10". Both lists come from the same ordered
 			// sequence, so display and hidden values stay paired by index.
@@ -184,7 +184,7 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Client.Actions
 			}
 		}
 
-		private static IEnumerable<LookupItem> GetLookupItemsFromCollection<T>(IContext context, IEnumerable<T> collection, string display_value_format, string hidden_value_format)
+		internal static IEnumerable<LookupItem> GetLookupItemsFromCollection<T>(IContext context, IEnumerable<T> collection, string display_value_format, string hidden_value_format)
 		{
 			// Null items are dropped so formatting never reads properties of a null invoice.
 			return collection.NonNull().Select(item => new LookupItem
@@ -228,7 +228,7 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Client.Actions
 			return result.ToString();
 		}
 
-		private class LookupItem
+		internal class LookupItem
 		{
 			public string DisplayValue { get; set; }
 			public string HiddenValue { get; set; }

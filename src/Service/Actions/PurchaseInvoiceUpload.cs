@@ -212,9 +212,9 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Service.Actions
                     return new ActionResult();
                 }
 
-                // Adds a numbered Split when the parent set came from the "Split" template; with 0
-                // splits the first new one is "Split[1]".
-                if (current_field_set.Name == "Splits" && current_field_set.Parent.Definition.TemplateName == "Split")
+                // Adds a numbered Split when the parent set came from the "Distribution" template;
+                // with 0 splits the first new one is "Split[1]".
+                if (current_field_set.Name == "Splits" && current_field_set.Parent.Definition.TemplateName == "Distribution")
                 {
                     var definition   = custom_fields.Templates.FieldSets["Split"];
                     var split_name = Format("Split[{0}]", current_field_set.Count + 1);
