@@ -150,8 +150,8 @@ namespace FinancialEdgeNxt.Tests
         private static void Click(Form form, string name) => ((Button)form.Controls.Find(name, true)[0]).PerformClick();
 
         /// <summary>
-        /// Runs the action's browse dialog while a timer plays the user: each tick hands the
-        /// top open form to the next step; a form still open after the last step is closed.
+        /// Runs the action's browse dialog while a timer plays the user: each tick posts the next
+        /// step to the top open, enabled form; a form still open after the last step is closed.
         /// </summary>
         private static (ActionResult Result, List<string> Display, List<string> Hidden) Browse(string id, params Action<Form>[] steps)
         {
@@ -163,10 +163,11 @@ namespace FinancialEdgeNxt.Tests
             {
                 timer.Tick += (sender, e) =>
                 {
-                    var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+                    var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Enabled);
                     if (form == null) return;
-                    if (step < steps.Length) steps[step++](form);
-                    else form.Close();
+                    // Posted, so a step that opens a dialog does not hold up the next tick.
+                    var next = step < steps.Length ? steps[step++] : f => f.Close();
+                    form.BeginInvoke(new Action(() => next(form)));
                 };
                 timer.Start();
                 var result = action.ShowBrowseDialog(host.Context, host.ConnectionSettings, settings, display, hidden);
