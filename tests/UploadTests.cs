@@ -152,6 +152,30 @@ namespace FinancialEdgeNxt.Tests
             Assert.Equal(invoices, _api.Table("invoices").Count);
         }
 
+        [Theory]
+        [InlineData("PurchaseInvoiceUpload", "", "Approval Status", "Fund", "3", ActionResult.Success, "Pending")]
+        [InlineData("PurchaseInvoiceUpload", "Attachment", "Media Type", "Fund", "2", ActionResult.Success, "Receipt")]
+        [InlineData("PurchaseInvoiceAttachmentUpload", "", "Type", "Fund", "1", ActionResult.Success, "Link")]
+        [InlineData("PurchaseInvoiceUpload", "Custom Fields/Custom Field[1]", "Value", "Fund", "3", ActionResult.Success, "Programmes")]
+        [InlineData("PurchaseInvoiceUpload", TRANSACTION_CODE_VALUE, "Value", "Fund", "1", ActionResult.Success, "Endowment")]
+        [InlineData("PurchaseInvoiceUpload", TRANSACTION_CODE_VALUE, "Value", "", "1", ActionResult.Ex, "General")]
+        [InlineData("PurchaseInvoiceUpload", TRANSACTION_CODE_VALUE, "Value", "Grant", "1", ActionResult.Ex, "General")]
+        public void Static_browsing_offers_each_list_and_needs_the_code_first(string action_id, string set_path, string field, string code, string choice, ActionResult expected, string value)
+        {
+            var host = new ClientHost(choices: choice);
+            var (action, settings) = host.Create<IUploadDocument>(action_id);
+            var definition = new FieldSetDefinition("Upload");
+            action.GetBuiltinUploadFields(host.Context, host.ConnectionSettings, settings, definition);
+            IFieldSet set = new FieldSet(definition, "Upload", null, action_id == "PurchaseInvoiceUpload" ? Invoice("T-S", code: code) : Values.Of(("Type", "Physical")));
+            foreach (var name in set_path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)) set = set.FieldSets[name];
+            var field_value = set.Fields[field].Value;
+            Assert.Equal(expected, action.BrowseStaticFieldValue(host.Context, host.ConnectionSettings, settings, set, field, ref field_value));
+            Assert.Equal(value, field_value);
+            Assert.Equal(expected != ActionResult.Success, host.Context.UserErrors.Any());
+        }
+
+        private const string TRANSACTION_CODE_VALUE = "Distributions/Distribution[1]/Splits/Split[1]/Transaction Code Values/Transaction Code Value[1]";
+
         [Fact]
         public void Both_uploads_number_new_distributions_and_splits()
         {
