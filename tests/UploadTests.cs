@@ -110,12 +110,13 @@ namespace FinancialEdgeNxt.Tests
         }
 
         [Theory]
-        [InlineData("INV-1001", "Fund", true, "Aborting Upload as duplicate Invoice was found (VendorId: 1, InvoiceNumber: INV-1001)")]
-        [InlineData("T-14-B", "Grant", false, "UploadDocument Ex: Could not find transaction code 'Grant'")]
-        public void Client_upload_refuses_a_duplicate_and_an_unknown_transaction_code(string number, string code, bool fail_on_duplicate, string error)
+        [InlineData("INV-1001", "1", "Fund", true, "Aborting Upload as duplicate Invoice was found (VendorId: 1, InvoiceNumber: INV-1001)")]
+        [InlineData("T-14-B", "1", "Grant", false, "UploadDocument Ex: Could not find transaction code 'Grant'")]
+        [InlineData("T-14-C", "Acme - 1", "Fund", false, "UploadDocument Ex: Vendor Id 'Acme - 1' is not a valid vendor id")]
+        public void Client_upload_refuses_a_duplicate_an_unknown_transaction_code_and_a_bad_vendor_id(string number, string vendor, string code, bool fail_on_duplicate, string error)
         {
             var invoices = _api.Table("invoices").Count;
-            var (result, references, host) = UploadWithClient("PurchaseInvoiceUpload", Invoice(number, code: code), fail_on_duplicate);
+            var (result, references, host) = UploadWithClient("PurchaseInvoiceUpload", Invoice(number, vendor, code), fail_on_duplicate);
             Assert.Equal(ActionResult.Ex, result);
             Assert.Equal(new[] { error }, host.Context.UserErrors);
             Assert.Empty(references);
