@@ -125,12 +125,6 @@ namespace PriraTor.Connectors.Sdk.Core
     public interface IFieldDefinition : INamed
     {
         string DefaultValue { get; }
-
-        string FieldType { get; }
-
-        ValueRequiredTypes Required { get; }
-
-        bool Browsable { get; }
     }
 
     public interface IFieldTemplates
@@ -144,8 +138,6 @@ namespace PriraTor.Connectors.Sdk.Core
     {
         /// <summary>The template's name for a template and the sets made from it, else null.</summary>
         string TemplateName { get; }
-
-        bool Multiple { get; }
 
         string[] AvailableFieldTypes { get; set; }
 

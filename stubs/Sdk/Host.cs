@@ -97,10 +97,6 @@ namespace PriraTor.Connectors.Sdk.Host
 
         public string CheckedValue { get; set; }
 
-        public string[] Items { get; set; }
-
-        public bool IsBrowse { get; set; }
-
         public bool Checked => CheckedValue != null && Value == CheckedValue;
     }
 
@@ -122,18 +118,18 @@ namespace PriraTor.Connectors.Sdk.Host
             return !args.Cancel;
         }
 
-        private void Add(string id, string name, string value, string checked_value = null, string[] items = null, bool browse = false)
+        private void Add(string id, string name, string value, string checked_value = null)
         {
-            _settings.Add(new Setting { Id = id, Name = name, Value = value ?? "", CheckedValue = checked_value, Items = items, IsBrowse = browse });
+            _settings.Add(new Setting { Id = id, Name = name, Value = value ?? "", CheckedValue = checked_value });
         }
 
         public void AddTextSetting(string id, string name, string description, ConnectorTextBoxValidations validation = default, string value = "", string category = "", string tooltip = "") => Add(id, name, value);
 
         public void AddPasswordSetting(string id, string name, string description, string value = "", string category = "", string tooltip = "") => Add(id, name, value);
 
-        public void AddListSetting(string id, string name, string description, ConnectorEditModes edit_mode, string value, string[] items, string category = "", string tooltip = "") => Add(id, name, value, items: items);
+        public void AddListSetting(string id, string name, string description, ConnectorEditModes edit_mode, string value, string[] items, string category = "", string tooltip = "") => Add(id, name, value);
 
-        public void AddBrowseSetting(string id, string name, string description, ConnectorBrowseButtons buttons = default, ConnectorEditModes edit_mode = default, string value = "", string category = "", string tooltip = "") => Add(id, name, value, browse: true);
+        public void AddBrowseSetting(string id, string name, string description, ConnectorBrowseButtons buttons = default, ConnectorEditModes edit_mode = default, string value = "", string category = "", string tooltip = "") => Add(id, name, value);
 
         public void AddCheckBoxSetting(string id, string name, string description, string checked_value, string unchecked_value, bool is_checked) => Add(id, name, is_checked ? checked_value : unchecked_value, checked_value);
 
@@ -147,12 +143,6 @@ namespace PriraTor.Connectors.Sdk.Host
         public string Name { get; set; }
 
         public string DefaultValue { get; set; }
-
-        public string FieldType { get; set; }
-
-        public ValueRequiredTypes Required { get; set; }
-
-        public bool Browsable { get; set; }
     }
 
     public class FieldTemplates : IFieldTemplates
@@ -161,7 +151,7 @@ namespace PriraTor.Connectors.Sdk.Host
 
         public IFieldSetDefinition AddFieldSet(string name, string[] field_types, bool multiple = false, ValueRequiredTypes required = ValueRequiredTypes.Normal)
         {
-            var template = new FieldSetDefinition(name, multiple, name) { AvailableFieldTypes = field_types };
+            var template = new FieldSetDefinition(name, name) { AvailableFieldTypes = field_types };
             FieldSets.Add(template);
             return template;
         }
@@ -169,18 +159,15 @@ namespace PriraTor.Connectors.Sdk.Host
 
     public class FieldSetDefinition : IFieldSetDefinition
     {
-        public FieldSetDefinition(string name, bool multiple = false, string template_name = null)
+        public FieldSetDefinition(string name, string template_name = null)
         {
             Name = name;
-            Multiple = multiple;
             TemplateName = template_name;
         }
 
         public string Name { get; }
 
         public string TemplateName { get; }
-
-        public bool Multiple { get; }
 
         public string[] AvailableFieldTypes { get; set; }
 
@@ -194,14 +181,14 @@ namespace PriraTor.Connectors.Sdk.Host
 
         public IFieldDefinition AddField(string name, string default_value, bool read_only, string[] field_types, string field_type, int fixed_length = 0, int max_length = 0, ValueRequiredTypes required = ValueRequiredTypes.Normal, bool browsable = false)
         {
-            var field = new FieldDefinition { Name = name, DefaultValue = default_value, FieldType = field_type, Required = required, Browsable = browsable };
+            var field = new FieldDefinition { Name = name, DefaultValue = default_value };
             Fields.Add(field);
             return field;
         }
 
         public IFieldSetDefinition AddFieldSet(string name, string[] field_types, bool multiple = false, ValueRequiredTypes required = ValueRequiredTypes.Normal)
         {
-            var set = new FieldSetDefinition(name, multiple) { AvailableFieldTypes = field_types };
+            var set = new FieldSetDefinition(name) { AvailableFieldTypes = field_types };
             FieldSets.Add(set);
             return set;
         }
