@@ -60,9 +60,9 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Client.Actions
 			upload_field_set.AddField("Name", "", false, STRING_FIELD_TYPES, STRING, 0, 0, ValueRequiredTypes.NotRequired,false);
 			upload_field_set.AddField("Type", "", false, STRING_FIELD_TYPES, STRING, 0, 0, ValueRequiredTypes.NotRequired, true);
 			upload_field_set.AddField("Link URL", "", false, STRING_FIELD_TYPES, STRING, 0, 0, ValueRequiredTypes.NotRequired, false);
-			// Media Type is declared as an integer field, but PostAttachmentAsync assigns its
-			// value straight to attachment.MediaType.
-			upload_field_set.AddField("Media Type", "", false, INTEGER_FIELD_TYPES, INTEGER, 0, 0, ValueRequiredTypes.NotRequired, true);
+			// Media Type holds the media type's name, as the chooser lists it; PostAttachmentAsync
+			// assigns it straight to attachment.MediaType.
+			upload_field_set.AddField("Media Type", "", false, STRING_FIELD_TYPES, STRING, 0, 0, ValueRequiredTypes.NotRequired, true);
 		}
 
 		/// <summary>

@@ -78,7 +78,7 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Service.Actions
             attachment_fields.AddField("Name", Empty, false, STRING_FIELD_TYPES, STRING, 0, 0);
             attachment_fields.AddField("Type", Empty, false, STRING_FIELD_TYPES, STRING, 0, 0);
             attachment_fields.AddField("Link URL", Empty, false, STRING_FIELD_TYPES, STRING, 0, 0);
-            attachment_fields.AddField("Media Type", Empty, false, INTEGER_FIELD_TYPES, INTEGER, 0, 0);
+            attachment_fields.AddField("Media Type", Empty, false, STRING_FIELD_TYPES, STRING, 0, 0);
 
             //
             // Custom Fields
