@@ -293,7 +293,7 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Forms
 
     private void UpdateOKButton()
     {
-      OK_Button.Enabled = List_DataGridView.SelectedRows.Count == 1 && CanSelectItem( List_DataGridView.SelectedRows[ 0 ].Tag );
+      OK_Button.Enabled = List_DataGridView.SelectedRows.Count == 1 && CanSelectItem( List_DataGridView.SelectedRows[ 0 ].DataBoundItem );
     }
 
     private void OK_Button_Click( object sender, EventArgs e )
