@@ -295,13 +295,13 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Client.Actions
             {
                 if (current_field_set.Name == "Distributions" && current_field_set.Parent == current_field_set.Root)
                 {
-                    var distributuon_template = custom_fields.Templates.FieldSets["Distribution"];
+                    var distribution_template = custom_fields.Templates.FieldSets["Distribution"];
                     // New numbered sets are named from the current count plus one. With two
                     // existing distributions, the new set is "Distribution[3]". Names follow the
                     // count, so they continue from it rather than from the highest index already
                     // used.
                     var new_distribution = $"Distribution[{current_field_set.Count + 1}]";
-                    custom_fields.AddFieldSet(new_distribution, distributuon_template, ValueRequiredTypes.Normal);
+                    custom_fields.AddFieldSet(new_distribution, distribution_template, ValueRequiredTypes.Normal);
                     return ActionResult.OK;
                 }
                 else if (current_field_set.Name == "Splits" && current_field_set.Parent.Definition.TemplateName == "Distribution")
