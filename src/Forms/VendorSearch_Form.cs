@@ -8,7 +8,7 @@ using System.Windows.Forms;
 
 namespace PriraTor.Connectors.FinancialEdgeNxt.Forms
 {
-    #region Account
+    #region Vendor
 
     /// <summary>
     /// Vendor search dialog that also lets the user create a vendor and have it selected in the
@@ -128,5 +128,5 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Forms
         }
     }
 
-    #endregion Account
+    #endregion Vendor
 }
