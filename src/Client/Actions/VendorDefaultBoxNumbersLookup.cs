@@ -86,8 +86,6 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Client.Actions
                 var vendor_inarg = context.ReplacePlaceholders(kfi_field_settings[VENDOR_ID].Value);
                 // SELECT_ITEM is 1-based; 0 or less returns every box number.
                 var select_idx = kfi_field_settings[SELECT_ITEM].ValueAsInt32();
-                var display_value_fmt = kfi_field_settings[DISPLAY_VALUE_FORMAT].Value;
-                var output_value_fmt = kfi_field_settings[HIDDEN_VALUE_FORMAT].Value;
 
                 // The vendor id, after placeholder replacement, must parse as an int.
                 if (string.IsNullOrEmpty(vendor_inarg) || !int.TryParse(vendor_inarg, out var vendor_id))
