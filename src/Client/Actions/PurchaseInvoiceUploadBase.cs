@@ -41,7 +41,7 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Client.Actions
 				case "Media Type":
 					// Media types are listed by their Value, sorted, so the picker shows names in
 					// alphabetical order while the cache keeps the full objects.
-					var media_types = GetAttachmentMediaTypesCachedAsync(context, connection_settings).GetAwaiter().GetResult().OrderBy(i => i.Value).ToList().Select(i => i.Value).ToList();
+					var media_types = GetAttachmentMediaTypesCachedAsync(context, connection_settings).GetAwaiter().GetResult().OrderBy(i => i.Value).Select(i => i.Value).ToList();
 					if (context.FormTools.ShowChooseFromListForm("Media Types", "", media_types, field_value, out string chosen_media_type, null, context.OwnerWindow) == ActionResult.Success)
 					{
 						field_value = chosen_media_type;
