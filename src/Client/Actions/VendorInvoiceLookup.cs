@@ -170,7 +170,7 @@ namespace PriraTor.Connectors.FinancialEdgeNxt.Client.Actions
 				var invoices = await CollectionUtil.GetAllAsync(async (offset, limit) =>
 				{
 					var results = await client.ListInvoicesAsync(offset,limit,vendorName: vendor_name,invoiceNumber: invoice_number).ConfigureAwait(false);
-					return new PageResult<Blackbaud.SkyApi.AccountsPayable.InvoiceSummary>((int)results.Count, results.Value);
+					return new PageResult<Blackbaud.SkyApi.AccountsPayable.InvoiceSummary>(results.Count, results.Value);
 				}).ConfigureAwait(false);
 
 				context.LogDebugMessage(LogLevel.Debug_2, $"Found {invoices.Count()} invoice results, checking for exact matches");
